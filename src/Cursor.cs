@@ -38,7 +38,7 @@ public class Cursor : MonoBehaviour
             return;
         }
 
-        container.InitializeInventory(size: 1, name: "Cursor", player.gameObject);
+        container.InitializeInventory(size: 1, title: "Cursor", player.gameObject);
     }
 
     // Update is called once per frame
@@ -61,7 +61,7 @@ public class Cursor : MonoBehaviour
                 if (hoveredObject == null || hoveredObject.layer != 5)
                 {
                     Debug.Log("(Cursor) Attempting to drop item");
-                    GetItem().Drop(qty: -1, reciever: player.transform);
+                    GetItem().Drop(count: -1, dropLocation: player.transform);
                     container.inventory[0] = GetItem().slot.GetItem();
                     UpdateUI();
                     return;
@@ -73,7 +73,7 @@ public class Cursor : MonoBehaviour
                 if (hoveredObject == null || hoveredObject.layer != 5)
                 {
                     Debug.Log("(Cursor) Attempting to drop one item");
-                    GetItem().Drop(qty: 1, reciever: player.transform);
+                    GetItem().Drop(count: 1, dropLocation: player.transform);
                     container.inventory[0] = GetItem().slot.GetItem();
                     UpdateUI();
                 }

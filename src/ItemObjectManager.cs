@@ -64,7 +64,7 @@ public class ItemObjectManager : NetworkBehaviour
         //Check if item belongs to inventory and remove it
         if (item.HasSlot())
         {
-            item.GetInventory().RemoveItem(index: item.slot.index, quantity: -1);
+            item.GetInventory().RemoveItem(index: item.slot.index, count: -1);
         }
 
 

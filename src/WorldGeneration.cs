@@ -110,7 +110,7 @@ public static class WorldGeneration {
         float value = (Mathf.PerlinNoise((pos.x + offset.offsetX) * rules.scale, (pos.z + offset.offsetZ) * rules.scale) + Mathf.PerlinNoise((pos.x + offset.offsetX + 1024) * (rules.scale + 0.05f), (pos.z + offset.offsetZ + 2048) * (rules.scale + 0.05f))) / 2;
         
         // Fractional part of the scaled noise value
-        float @decimal = value * 10000000f - (int) (value * 10000000);
+        float @decimal = (float) (value * 10000000d - (int) (value * 10000000d));
         if (value > rules.threshold && @decimal > 1f - rules.density) {
             // Set RNG to a result that will always be the same for every object under these rules
             Random.InitState((int)(value * 10000000f));

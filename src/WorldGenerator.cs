@@ -26,3 +26,17 @@ public class SpawnRelation
 	public float minDistance = -1;
 	public float maxDistance = -1;
 }
+
+[System.Serializable]
+public class ObjectPrefabs
+{
+	public string prefabType;
+	public SpawnRules spawnRules;
+	public ObjectPrefab[] prefabs;
+}
+
+[System.Serializable]
+public class ObjectPrefab
+{
+	public GameObject prefab;
+}

@@ -1,0 +1,5 @@
+public struct Offset
+{
+    public int offsetX;
+    public int offsetZ;
+}
