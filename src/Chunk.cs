@@ -58,8 +58,7 @@ public class Chunk : NetworkBehaviour
     {
         waterPlane.transform.SetParent(transform);
         waterPlane.transform.localScale = new Vector3(0.2f * WorldData.chunkWidth, 1f, 0.2f * WorldData.chunkWidth);
-        // The x offset is a full chunkWidth while z is half, so the plane is not centred on x.
-        waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
+        waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth / 2, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
 
         splatMapBackground.transform.SetParent(transform);
         splatMapBackground.transform.localPosition = new Vector3(WorldData.chunkWidth / 2, splatMapBackground.transform.localPosition.y, WorldData.chunkWidth / 2);
@@ -410,9 +409,7 @@ public class Chunk : NetworkBehaviour
 
     public float GetHeightValue(int x, int z)
     {
-        // Row stride is chunkHeight + 1, so this matches the vertex grid only when chunkHeight
-        // equals chunkWidth.
-        return vertices[(z * (WorldData.chunkHeight + 1)) + x].y;
+        return vertices[(z * (WorldData.chunkWidth + 1)) + x].y;
     }
 
     //Notify all clients of the new chunk

@@ -128,6 +128,11 @@ public class Cursor : MonoBehaviour
 
     public void OnLeftClick(Interactable interactable)
     {
+        Inventory inventory = interactable.GetComponent<Inventory>();
+        if (IsHoldingItem() && inventory != null)
+        {
+            PlaceItem(inventory, -1);
+        }
     }
 
     public void OnRightClick(InventorySlot inventorySlot)
@@ -254,7 +259,15 @@ public class Cursor : MonoBehaviour
     /// <param name="inventory"></param>
     public void PlaceItem(Inventory inventory, int amount = -1)
     {
+        if (!IsHoldingItem()) return;
 
+        amount = amount == -1 ? GetItem().instanceData.count : amount;
+
+        // A copy without its slot, so the inventory counts it once; what it took comes off the cursor.
+        int amountAdded = inventory.AddItem(new Item(GetItem()), amount);
+        container.RemoveItem(0, amountAdded);
+
+        UpdateUI();
     }
 
 

@@ -24,8 +24,7 @@ public class HotbarSlot : MonoBehaviour, IPointerClickHandler
 
     private void Start()
     {
-        // isSelected is never set in the shown code, so every slot starts with the unselected
-        // sprite.
+        // A slot starts with the sprite of its selection state.
         if (this.isSelected)
         {
             this.SetSelected();
@@ -90,11 +89,13 @@ public class HotbarSlot : MonoBehaviour, IPointerClickHandler
     public void SetSelected()
     {
         // Reads the Image on this object each call; the slot object must carry an Image.
+        this.isSelected = true;
         GetComponent<Image>().sprite = this.selectedSprite;
     }
 
     public void SetUnselected()
     {
+        this.isSelected = false;
         GetComponent<Image>().sprite = this.unselectedSprite;
     }
 

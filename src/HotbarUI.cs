@@ -84,6 +84,20 @@ public class HotbarUI : ContainerUI
 
     public override void UpdateUI()
     {
+        if (!this.playerInitialized) { return; }
+
+        for (int i = 0; i < this.hotbarSlots.Length; i++)
+        {
+            this.hotbarSlots[i].AddItem(this.inventory.GetItem(i));
+            if (i == this.currentSlot)
+            {
+                this.hotbarSlots[i].SetSelected();
+            }
+            else
+            {
+                this.hotbarSlots[i].SetUnselected();
+            }
+        }
     }
 
     public void SetNextSlot()

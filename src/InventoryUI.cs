@@ -46,7 +46,7 @@ public class InventoryUI : ContainerUI
             inventory = inventoryToDisplay;
             inventory.containerUI = this;
 
-            SetTitle(inventory.name);
+            SetTitle(inventory.title);
             ResizeInventory(inventory.size);
             ResizeInventoryUI();
         }

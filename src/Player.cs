@@ -136,7 +136,7 @@ public class Player : NetworkBehaviour
 	
 	public void PickUp(Item item)
 	{
-		
+		inventory.AddItem(item);
 	}
 	
 	void HandleInputs()
@@ -403,7 +403,7 @@ public class Player : NetworkBehaviour
 	float CalculateDamage()
 	{
 		float damage = TemperatureController.CalculateDamage(temperature, IsWet());		
-		damage *= damage < 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1;
+		damage *= damage > 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1;
 		health = health - damage;
 		health = health < 0 ? 0 : health;
 		health = health > PlayerData.maxHealth ? PlayerData.maxHealth : health;

@@ -6,6 +6,8 @@ public class StorageContainer : Interactable
 	protected override void Start()
 	{
 		base.Start();
+		Inventory inventory = GetComponent<Inventory>();
+		inventory.InitializeInventory(inventory.size, inventory.title, gameObject);
 	}
 
 	// Update is called once per frame

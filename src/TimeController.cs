@@ -44,9 +44,9 @@ public class TimeController : NetworkBehaviour {
     }
 
     public void AdvanceTime() {
-        // With ticks = 2500, this gives RoundToInt(5) + 1 = 6, so the cap is 3000. A single step
+        // With ticks = 2750, this gives FloorToInt(5.5) + 1 = 6, so the cap is 3000. A single step
         // can therefore never jump past the next 500 boundary.
-        int waitTime = (Mathf.RoundToInt(ticks / 500) + 1) * 500;
+        int waitTime = (Mathf.FloorToInt(ticks / 500) + 1) * 500;
         ticks += IsDay() ? daySpeed : nightSpeed;
         ticks = ticks > waitTime ? waitTime : ticks;
     }

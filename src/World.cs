@@ -84,7 +84,9 @@ public class World : NetworkBehaviour {
     }
 
     public void TickUpdate() {
-        
+        if (isServer) {
+            temperature = game.GetComponent<TemperatureController>().temperature;
+        }
     }
 
     private void CheckViewDistance() {

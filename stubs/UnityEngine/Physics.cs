@@ -240,17 +240,17 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask = DefaultRaycastLayers)
         {
-            return Cast(ray, out hitInfo, maxDistance, layerMask, null);
+            return Cast(ray, out hitInfo, maxDistance, layerMask, false);
         }
 
-        static bool Cast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, Transform ignore)
+        static bool Cast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, bool staticOnly)
         {
             hitInfo = new RaycastHit();
             bool found = false;
             foreach (Component c in Engine.components)
             {
                 if (c is Collider collider && collider.enabled && !c.destroyed && (layerMask & (1 << c.gameObject.layer)) != 0
-                    && c.gameObject.activeInHierarchy && !IsUnder(c.transform, ignore)
+                    && c.gameObject.activeInHierarchy && (!staticOnly || c.GetComponent<Rigidbody>() == null)
                     && collider.Raycast(ray, out RaycastHit hit, maxDistance) && (!found || hit.distance < hitInfo.distance))
                 {
                     hitInfo = hit;
@@ -260,19 +260,7 @@ namespace UnityEngine
             return found;
         }
 
-        static bool IsUnder(Transform t, Transform root)
-        {
-            for (; t != null && root != null; t = t.parent)
-            {
-                if (t == root)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        // Moves each body by its velocity, with gravity, and rests it on the colliders below it.
+        // Moves each body by its velocity, with gravity, and rests it on the colliders without a body below it.
         internal static void Step(float dt)
         {
             foreach (Component c in Engine.components.ToArray())
@@ -287,7 +275,7 @@ namespace UnityEngine
                 Collider own = body.GetComponent<Collider>();
                 float bottom = own != null ? own.Bottom() : 0;
                 float top = Mathf.Max(from.y, to.y) + bottom;
-                if (Cast(new Ray(new Vector3(to.x, top, to.z), Vector3.down), out RaycastHit ground, top - to.y + bottom, DefaultRaycastLayers, body.transform))
+                if (Cast(new Ray(new Vector3(to.x, top, to.z), Vector3.down), out RaycastHit ground, top - to.y + bottom, DefaultRaycastLayers, true))
                 {
                     to.y = ground.point.y + bottom;
                     velocity.y = Mathf.Max(velocity.y, 0);
