@@ -322,7 +322,7 @@ public class Inventory : NetworkBehaviour {
 
 		UpdateInventoryUI();
 		if (!inventoryItem.Equals(newItem)) {
-			SyncInventoryTransaction("REMOVE", index, inventoryItem, newItem);
+			SyncInventoryTransaction(newItem.instanceData.count <= 0 ? "REMOVE" : "SET", index, inventoryItem, newItem);
 		}
 
 		return pickedUpItem;
