@@ -113,7 +113,9 @@ public class Scene
         UI<Text>("HealthLabel", hud.transform);
         foreach (string bar in new[] { "HealthBar", "StaminaBar", "WarmthBar", "FoodBar" })
         {
-            UI<Slider>(bar, hud.transform);
+            Slider slider = UI<Slider>(bar, hud.transform);
+            slider.maxValue = 100;
+            slider.value = 100;
         }
 
         GameObject gameObj = Make("Game", null, typeof(Game), typeof(TimeController), typeof(TemperatureController), typeof(WeatherController),
