@@ -148,14 +148,19 @@ public class Commands
         return new[] { ui.paneLeft.gameObject, ui.paneMiddle.gameObject, ui.paneRight.gameObject, scene.hotbar.gameObject }.Where(p => p.activeInHierarchy);
     }
 
+    UIPane Pane(string name)
+    {
+        InventoryUIManager ui = scene.inventoryUIManager;
+        return name == "left" ? ui.paneLeft : name == "right" ? ui.paneRight : ui.paneMiddle;
+    }
+
     List<Component> Slots(string pane)
     {
         if (pane == "hotbar")
         {
             return scene.hotbar.hotbarSlots.Cast<Component>().ToList();
         }
-        UIPane p = pane == "left" ? scene.inventoryUIManager.paneLeft : pane == "right" ? scene.inventoryUIManager.paneRight : scene.inventoryUIManager.paneMiddle;
-        return p.containerUI.inventorySlots.Where(s => s.gameObject.activeSelf).Cast<Component>().ToList();
+        return Pane(pane).containerUI.inventorySlots.Where(s => s.gameObject.activeSelf).Cast<Component>().ToList();
     }
 
     Component SlotAt(Vector3 position)
@@ -241,7 +246,7 @@ public class Commands
         }
         foreach (string name in new[] { "left", "middle", "right" })
         {
-            UIPane pane = name == "left" ? scene.inventoryUIManager.paneLeft : name == "right" ? scene.inventoryUIManager.paneRight : scene.inventoryUIManager.paneMiddle;
+            UIPane pane = Pane(name);
             if (pane.IsEnabled())
             {
                 ContainerUI ui = pane.containerUI;

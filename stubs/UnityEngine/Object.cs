@@ -75,7 +75,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             List<T> found = new List<T>();
-            foreach (Component c in Engine.components.ToArray())
+            foreach (Component c in Engine.components)
             {
                 if (c is T t && !c.destroyed && c.gameObject.activeInHierarchy)
                 {

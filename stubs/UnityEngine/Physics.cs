@@ -263,7 +263,7 @@ namespace UnityEngine
         // Moves each body by its velocity, with gravity, and rests it on the colliders without a body below it.
         internal static void Step(float dt)
         {
-            foreach (Component c in Engine.components.ToArray())
+            foreach (Component c in Engine.components)
             {
                 if (!(c is Rigidbody body) || body.isKinematic || c.destroyed || !c.gameObject.activeInHierarchy)
                 {
