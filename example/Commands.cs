@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -20,6 +21,14 @@ public class Commands
         this.scene = scene;
     }
 
+    // The arguments each command takes; a line with others is answered with one line, and the game goes on.
+    const string number = @"-?\d+(\.\d+)?";
+    static readonly Dictionary<string, string> forms = new Dictionary<string, string>
+    {
+        { "wait", @"\d+" }, { "key", @"\S+" }, { "hold", @"\S+ " + number }, { "scroll", number }, { "click", @"\d" },
+        { "point", @"slot (left|middle|right|hotbar) \d+|" + number + " " + number + @"|\S+" }, { "show", "" }
+    };
+
     static float Number(string text)
     {
         return float.Parse(text, CultureInfo.InvariantCulture);
@@ -32,6 +41,14 @@ public class Commands
         if (words.Length == 0)
         {
             return "";
+        }
+        if (!forms.TryGetValue(words[0], out string form))
+        {
+            return "unknown command: " + line + "\n";
+        }
+        if (!Regex.IsMatch(string.Join(" ", words.Skip(1)), "^(" + form + ")$"))
+        {
+            return "bad arguments: " + line + "\n";
         }
         string output = "";
         switch (words[0])
@@ -60,8 +77,6 @@ public class Commands
             case "show":
                 output = Show();
                 break;
-            default:
-                return "unknown command: " + line + "\n";
         }
         Engine.RunFrame();
         return output;
@@ -86,7 +101,14 @@ public class Commands
     {
         if (words[1] == "slot")
         {
-            Rect(Slots(words[2])[(int)Number(words[3])], out float x, out float y, out float w, out float h);
+            List<Component> slots = Slots(words[2]);
+            int index = (int)Number(words[3]);
+            if (index >= slots.Count)
+            {
+                Console.WriteLine("no slot " + index + " in " + words[2]);
+                return;
+            }
+            Rect(slots[index], out float x, out float y, out float w, out float h);
             MoveMouse(new Vector3(x + w / 2, y + h / 2, 0));
         }
         else if (words.Length > 2)

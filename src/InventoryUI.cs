@@ -63,6 +63,12 @@ public class InventoryUI : ContainerUI
             Item item = inventory.GetItem(i);
             inventorySlots[i].AddItem(item);
         }
+
+        // While this pane is the inventory's one containerUI, the hotbar showing the same inventory is refreshed from here.
+        if (inventory == game.hotbar.inventory)
+        {
+            game.hotbar.UpdateUI();
+        }
     }
 
     public void ResizeInventory(int newSize)

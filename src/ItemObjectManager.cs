@@ -49,7 +49,7 @@ public class ItemObjectManager : NetworkBehaviour
         Debug.Log("(ItemObjectManager) Trying to drop object");
 
 
-        GameObject obj = Instantiate(Resources.Load("ItemObjectPrefab", typeof(GameObject))) as GameObject;
+        GameObject obj = Instantiate(Resources.Load("ItemObjectPrefab", typeof(GameObject)), position, Quaternion.identity) as GameObject;
         ItemObject io = obj.GetComponent<ItemObject>();
 
         //Set position of item

@@ -279,11 +279,11 @@ public class Player : NetworkBehaviour
 				Interactable newHoverObject = hitObj.GetComponent<Interactable>();
 				if(previousHoverObject != newHoverObject)
 				{
-					newHoverObject.OnMouseHover();
 					if(previousHoverObject)
 					{	
 						previousHoverObject.OnMouseUnHover();
 					}
+					newHoverObject.OnMouseHover();
 				}
 				previousHoverObject = newHoverObject;
 			} 

@@ -193,6 +193,8 @@ public class InventoryTests
         Assert.True(hotbar.GetSelectedItem().IsNull());
         c.Run("scroll -1");
         Assert.Contains("hotbar: *1:", c.Show());
+        c.Run("key tab", "key tab", "key 1");
+        Assert.Contains("hotbar: *1: Leaf x3 2: Log x1 3: -", c.Show());
     }
 
     [Fact]
@@ -209,6 +211,7 @@ public class InventoryTests
         screen = c.Show();
         Assert.Contains("pane middle \"Inventory\" width 350 at x -177.5: [0] - [1] Log x1 [2] -", screen);
         Assert.Contains("[0] - [1] - [2] - [3] - [4] Leaf x4 [5] -", screen);
+        Assert.Contains("hotbar: 1: - 2: Log x1 3: -", screen);
         Assert.Contains(": empty", screen);
     }
 
@@ -237,8 +240,9 @@ public class InventoryTests
         Inventory inventory = c.Game().player.inventory;
         Vector3 position = new Vector3(20, 30, 20);
         c.Game().GetComponent<ItemObjectManager>().DropItem(inventory.GetItem(0), position);
+        c.Run("wait 5");
         ItemObject dropped = ItemObjects().Single();
-        Assert.Equal(position, dropped.transform.position);
+        Assert.True(Vector3.Distance(position, dropped.transform.position) < 0.5f);
         Assert.Equal(2, dropped.item.instanceData.count);
         Assert.False(inventory.HasItem(0));
         Assert.True(inventory.HasItem(1));

@@ -131,6 +131,10 @@ public class PlacementTests
         Assert.Contains("highlighted, out", Entry(commands, "Campfire"));
         commands.Run("click 0");
         Assert.Contains("highlighted, lit", Entry(commands, "Campfire"));
+        commands.Run("point campfire");
+        Assert.Contains("highlighted, lit", Entry(commands, "Campfire"));
+        commands.Run("point campfirelogs");
+        Assert.Contains("highlighted, lit", Entry(commands, "Campfire"));
         commands.Run("point 960 300");
         Assert.EndsWith("away, lit)", Entry(commands, "Campfire"));
     }

@@ -88,6 +88,9 @@ public class WorldTests
         Assert.Equal(player.temperature, bar("WarmthBar"));
         Assert.Equal(player.food, bar("FoodBar"));
         Assert.Equal(player.stamina, bar("StaminaBar"));
+
+        Assert.Equal("bad arguments: wait\n", commands.Execute("wait"));
+        commands.Run("point slot middle 9", "point slot hotbar 9");
     }
 
     [Fact]

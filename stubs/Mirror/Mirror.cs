@@ -100,15 +100,7 @@ namespace Mirror
 
         public void RemoveClientAuthority()
         {
-            bool had = hasAuthority;
             owner = null;
-            if (had)
-            {
-                foreach (NetworkBehaviour b in Behaviours())
-                {
-                    b.OnStopAuthority();
-                }
-            }
         }
 
         internal List<NetworkBehaviour> Behaviours()
@@ -124,7 +116,6 @@ namespace Mirror
             List<NetworkBehaviour> behaviours = Behaviours();
             foreach (NetworkBehaviour b in behaviours)
             {
-                b.OnStartServer();
                 b.OnStartClient();
             }
             foreach (NetworkBehaviour b in behaviours)
@@ -132,10 +123,6 @@ namespace Mirror
                 if (hasAuthority)
                 {
                     b.OnStartAuthority();
-                }
-                if (isLocalPlayer)
-                {
-                    b.OnStartLocalPlayer();
                 }
             }
         }
@@ -200,10 +187,6 @@ namespace Mirror
             get { return netIdentity != null ? netIdentity.connectionToClient : null; }
         }
 
-        public virtual void OnStartServer()
-        {
-        }
-
         public virtual void OnStartClient()
         {
         }
@@ -213,14 +196,6 @@ namespace Mirror
         }
 
         public virtual void OnStartAuthority()
-        {
-        }
-
-        public virtual void OnStopAuthority()
-        {
-        }
-
-        public virtual void OnStartLocalPlayer()
         {
         }
     }

@@ -30,7 +30,6 @@ namespace UnityEngine
             Resources.assets.Clear();
             LayerMask.Clear();
             Time.frameCount = 0;
-            Time.time = 0;
         }
 
         public static void RunFrame()
@@ -48,7 +47,6 @@ namespace UnityEngine
             }
             destroyQueue.Clear();
             Input.EndFrame();
-            Time.time += Time.deltaTime;
         }
 
         static void RunStarts()
@@ -174,7 +172,6 @@ namespace UnityEngine
     {
         public static float deltaTime = 0.02f;
         public static float fixedDeltaTime = 0.02f;
-        public static float time;
         public static int frameCount;
     }
 

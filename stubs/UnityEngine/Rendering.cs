@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public Material sharedMaterial;
         [System.NonSerialized] bool ownMaterial;
@@ -95,8 +94,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width;
-        public int height;
     }
 
     public enum RenderTextureFormat
@@ -108,8 +105,6 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
-            this.width = width;
-            this.height = height;
         }
     }
 
@@ -244,9 +239,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off,
-        On,
-        TwoSided,
-        ShadowsOnly
+        On
     }
 }
 
