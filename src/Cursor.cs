@@ -129,7 +129,7 @@ public class Cursor : MonoBehaviour
     public void OnLeftClick(Interactable interactable)
     {
         Inventory inventory = interactable.GetComponent<Inventory>();
-        if (IsHoldingItem() && inventory != null)
+        if (inventory != null)
         {
             PlaceItem(inventory, -1);
         }
@@ -260,8 +260,6 @@ public class Cursor : MonoBehaviour
     public void PlaceItem(Inventory inventory, int amount = -1)
     {
         if (!IsHoldingItem()) return;
-
-        amount = amount == -1 ? GetItem().instanceData.count : amount;
 
         // A copy without its slot, so the inventory counts it once; what it took comes off the cursor.
         int amountAdded = inventory.AddItem(new Item(GetItem()), amount);
