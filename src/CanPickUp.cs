@@ -24,8 +24,11 @@ public class CanPickUp : Interactable
         }
     }
 
-    [Command]
-    private void CmdPickUp(Player player) {
+    [Command(ignoreAuthority = true)]
+    private void CmdPickUp(Player player, NetworkConnectionToClient sender = null) {
+        if (player.gameObject != sender.identity.gameObject) {
+          return;
+        }
         ServerPickUp(player);
     }
 

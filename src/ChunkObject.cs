@@ -36,7 +36,7 @@ public class ChunkObject : NetworkBehaviour
        
 
 
-        if (isClientOnly) {
+        if (NetworkClient.active && !NetworkServer.active) {
           name = "(Chunk object) Waiting to sync";
           transform.position = new Vector3(0,0,0);}
     }

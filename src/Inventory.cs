@@ -71,8 +71,10 @@ public class Inventory : NetworkBehaviour {
 	}
 
 	[Command(ignoreAuthority = true)]
-	void CmdNotifyServerOnChange(string action, int index, Item oldItem, Item newItem)
+	void CmdNotifyServerOnChange(string action, int index, Item oldItem, Item newItem, NetworkConnectionToClient sender = null)
 	{
+		if (OwnedByOtherPlayer(sender))
+			return;
 		ExecuteInventoryTransaction(action, index, oldItem, newItem);
 		ServerNotifyClientsOnChange(action, index, oldItem, newItem);
 	}
@@ -87,7 +89,7 @@ public class Inventory : NetworkBehaviour {
 
 	void ExecuteInventoryTransaction(string action, int index, Item oldItem, Item newItem)
 	{
-		if (index < 0 || (index > inventory.Count && action == "SET")) {
+		if (index < 0 || (index >= inventory.Count && action != "ADD")) {
 			Debug.LogError("(InventoryTransaction) (" + action + ") Error syncing inventory. Index out of range. Index: " + index + " - Size: " + inventory.Count);
 			return;
 		}
@@ -138,6 +140,12 @@ public class Inventory : NetworkBehaviour {
 		}
 	}
 
+	// A player's inventory takes commands only from that player's own client.
+	public bool OwnedByOtherPlayer(NetworkConnectionToClient sender)
+	{
+		return owner != null && owner.GetComponent<Player>() != null && owner != sender.identity.gameObject;
+	}
+
 	public bool Initialized()
 	{
 		return inventory != null && inventory.Count > 0 && name != "";
@@ -184,7 +192,7 @@ public class Inventory : NetworkBehaviour {
 					itemToAdd.instanceData.count -= amountAdded;
 				} else {
 					Item newItem = itemToAdd.slot.GetItem();
-					count -= itemToAdd.instanceData.count - newItem.instanceData.count;
+					itemToAdd.instanceData.count = newItem.instanceData.count;
 				}
 			}
 		}
@@ -366,8 +374,10 @@ public class Inventory : NetworkBehaviour {
 	}
 
 	[Command(ignoreAuthority = true)]
-	public void CmdDropItem(Item item, int count, Vector3 position, Quaternion rotation)
+	public void CmdDropItem(Item item, int count, Vector3 position, Quaternion rotation, NetworkConnectionToClient sender = null)
 	{
+		if (OwnedByOtherPlayer(sender))
+			return;
 		ServerDropItem(item, count, position, rotation);
 	}
 

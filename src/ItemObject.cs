@@ -75,8 +75,13 @@ public class ItemObject : Interactable
     }
 
     [Command(ignoreAuthority = true)]
-    private void CmdPickUp(GameObject destination)
+    private void CmdPickUp(GameObject destination, NetworkConnectionToClient sender = null)
     {
+        // A client picks up only into its own player
+        if (destination != sender.identity.gameObject)
+        {
+            return;
+        }
         ServerPickUp(destination);
     }
 

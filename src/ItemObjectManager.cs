@@ -36,8 +36,14 @@ public class ItemObjectManager : NetworkBehaviour
 
 
     [Command(ignoreAuthority=true)]
-    private void CmdDropItem(Item item, Vector3 position)
+    private void CmdDropItem(Item item, Vector3 position, NetworkConnectionToClient sender = null)
     {
+        // Only an item that lies in its inventory, and not in another player's, is dropped
+        Inventory inventory = item.GetInventory();
+        if (inventory == null || !inventory.GetItem(item.slot.index).Equals(item) || inventory.OwnedByOtherPlayer(sender))
+        {
+            return;
+        }
         ServerDropItem(item, position);
     }
 

@@ -111,7 +111,7 @@ public class ObjectPlacementManager : NetworkBehaviour
 	}
 
 	[Command(ignoreAuthority=true)]
-	void CmdPlaceObject(string prefabKey, Vector3 position, Quaternion rotation)
+	void CmdPlaceObject(string prefabKey, Vector3 position, Quaternion rotation, NetworkConnectionToClient sender = null)
 	{
 		Debug.Log($"PrefabIndex: {prefabKey} position: {position} rotation: {rotation}");
 		if(prefabKey == null || !game.spawnablePrefabs.ContainsKey(prefabKey))
@@ -124,6 +124,11 @@ public class ObjectPlacementManager : NetworkBehaviour
 			return;
 		}
 		if(Vector3.Angle(rotation * Vector3.up, Vector3.up) > maxSlope)
+		{
+			return;
+		}
+		float distPlayer = Vector3.Distance(position, sender.identity.transform.position);
+		if(distPlayer < minPlacementDistance || distPlayer > maxPlacementDistance)
 		{
 			return;
 		}

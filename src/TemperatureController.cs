@@ -52,7 +52,7 @@ public class TemperatureController : NetworkBehaviour {
         // This maps sin from -1 to 1 onto 15 to 35 with the defaults: 10·sign·|sin|^0.36 + 10 +
         // 15. The 0.36 power flattens the peaks, so the temperature stays near its extremes for
         // longer.
-        float baseTemperature = ((sin < 0 ? -1 : 1) * ((baseMaxWorldTemp - baseMinWorldTemp) / 2) * Mathf.Pow(Mathf.Abs(sin), 0.36f)) + ((baseMaxWorldTemp - baseMinWorldTemp) / 2) + worldTempVarianceAmount;
+        float baseTemperature = ((sin < 0 ? -1 : 1) * ((baseMaxWorldTemp - baseMinWorldTemp) / 2) * Mathf.Pow(Mathf.Abs(sin), 0.36f)) + ((baseMaxWorldTemp - baseMinWorldTemp) / 2) + baseMinWorldTemp;
         // Perlin noise from 0 to 1 is rescaled to about -15 to 15. The random temperatureOffset
         // row gives each instance its own noise sequence.
         float randomizer = Mathf.PerlinNoise(0.001f + (timeController.ticks / worldTempVarianceScale), temperatureOffset) * worldTempVarianceAmount * 2 - worldTempVarianceAmount;

@@ -70,6 +70,6 @@ public class TimeController : NetworkBehaviour {
         // joins up without a visible step.
         float rotation = Mod(65.53076f * Mathf.Atan((Mod(ticks + cycle / 4, cycle / 2) - (cycle / 4)) / (cycle / 20)) + 180 * Mathf.Floor(Mod(ticks + cycle / 4, cycle) / (cycle / 2)), 360);
 
-        sunLight.transform.rotation = Quaternion.Euler(new Vector3(rotation, -30, sunLight.transform.rotation.z));
+        sunLight.transform.rotation = Quaternion.Euler(new Vector3(rotation, -30, sunLight.transform.rotation.eulerAngles.z));
     }
 }

@@ -90,7 +90,7 @@ public class WeatherController : NetworkBehaviour {
         {
             // Set wind direction
             windFX.transform.rotation = Quaternion.Euler(
-                new Vector3(windFX.transform.rotation.x, windDirection, windFX.transform.rotation.z)
+                new Vector3(windFX.transform.rotation.eulerAngles.x, windDirection, windFX.transform.rotation.eulerAngles.z)
             );
 
             // The module is a handle onto the particle system, so the assignment below writes

@@ -42,7 +42,7 @@ public class World : NetworkBehaviour {
             Debug.Log("(Server) Initializing world");
             seed = game.seed;
             if (seed == -1) {
-                UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
+                UnityEngine.Random.InitState((int) System.DateTime.Now.Ticks);
                 seed = UnityEngine.Random.Range(0, int.MaxValue);
             }
             Debug.Log("(Server) Creating world with seed: " + seed);
@@ -59,8 +59,10 @@ public class World : NetworkBehaviour {
             WorldGeneration.InitializeWorldGeneration(seed, game.objectPrefabs);
             CmdRequestSyncChunks(GetComponent<NetworkIdentity>().connectionToClient);
         }
-        temperatureOffset = UnityEngine.Random.Range(0, 10000000);
-        weatherOffset = UnityEngine.Random.Range(0, 10000000);
+        if (isServer) {
+            temperatureOffset = UnityEngine.Random.Range(0, 10000000);
+            weatherOffset = UnityEngine.Random.Range(0, 10000000);
+        }
         isReady = true;
     }
 
@@ -333,6 +335,7 @@ public class World : NetworkBehaviour {
                 NetworkServer.UnSpawn(chunkObject);
                 Destroy(chunkObject);
                 removalList.Add(key);
+                activeChunks.Remove(key);
             }
         }
 

@@ -153,8 +153,8 @@ public static class WorldGeneration {
                         }
                     }
 
-                    // Check if spawn match exists
-                    if (!foundMatch) {
+                    // A required type must be near, and a cannot-spawn type must not
+                    if (foundMatch == relation.cannotSpawn) {
                         return null;
                     }
                 }

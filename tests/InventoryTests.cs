@@ -213,6 +213,15 @@ public class InventoryTests
         Assert.Contains("[0] - [1] - [2] - [3] - [4] Leaf x4 [5] -", screen);
         Assert.Contains("hotbar: 1: - 2: Log x1 3: -", screen);
         Assert.Contains(": empty", screen);
+
+        Inventory chest = Object.FindObjectsOfType<StorageContainer>().Single().GetComponent<Inventory>();
+        Inventory inventory = c.Game().player.inventory;
+        c.Run("key `");
+        chest.AddItem(new Item(0, 1));
+        Assert.Equal(2, chest.AddItem(inventory.GetItem(1)));
+        Assert.Equal(3, chest.GetItem(0).instanceData.count);
+        Assert.False(chest.HasItem(1));
+        Assert.False(inventory.HasItem(1));
     }
 
     [Fact]

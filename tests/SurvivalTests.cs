@@ -101,6 +101,7 @@ public class SurvivalTests
         Commands commands = Play.Start();
         WeatherController weather = commands.Game().GetComponent<WeatherController>();
         weather.windDirection = 90;
+        weather.windFXList[0].transform.rotation = Quaternion.Euler(30, 0, 0);
         commands.Run("wait 25");
         float direction = weather.windDirection;
         Assert.NotEqual(90, direction);
@@ -113,6 +114,7 @@ public class SurvivalTests
         Assert.Equal(z - 0.5f, drift.z.constantMin, 4);
         Assert.Equal(z + 0.5f, drift.z.constantMax, 4);
         Assert.Equal(200, weather.snowFX.emission.rateOverTime.constantMax);
+        Assert.Equal(30, weather.windFXList[0].transform.rotation.eulerAngles.x, 1);
         foreach (ParticleSystem wind in weather.windFXList)
         {
             Assert.Equal(direction, wind.transform.rotation.eulerAngles.y, 1);

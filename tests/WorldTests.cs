@@ -162,6 +162,7 @@ public class WorldTests
         Assert.Equal("0 3", Spawned(new SpawnRules { minHeight = -1 }, new SpawnRelation { prefabType = "log", maxDistance = 5 }));
         Assert.Equal("3", Spawned(new SpawnRules { minHeight = -1 }, new SpawnRelation { prefabType = "log", minDistance = 2 }, new SpawnRelation { prefabType = "log", maxDistance = 5 }));
         Assert.Equal("", Spawned(new SpawnRules { minHeight = -1 }, new SpawnRelation { prefabType = "rock" }));
+        Assert.Equal("7", Spawned(new SpawnRules { minHeight = -1 }, new SpawnRelation { prefabType = "log", cannotSpawn = true, maxDistance = 5 }));
         Assert.Equal("0 3 7", Spawned(new SpawnRules { minHeight = -1, ignoreSpawnRelations = true }, new SpawnRelation { prefabType = "rock" }));
     }
 
@@ -188,6 +189,15 @@ public class WorldTests
         }
         Assert.Equal(90, world.chunks.Count);
         AssertViewAround(world, 0, 0);
+
+        world.DeleteChunks();
+        commands.Run("wait 1", "hold Horizontal 1");
+        while (player.position.x < 32.2f)
+        {
+            Engine.RunFrame();
+        }
+        Assert.Equal(81, world.chunks.Count);
+        AssertViewAround(world, 1, 0);
     }
 
     [Fact]
