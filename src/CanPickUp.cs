@@ -35,7 +35,11 @@ public class CanPickUp : Interactable
     [Server]
     private void ServerPickUp(Player player) {
 
-        player.PickUp(itemToPickUp);
+        // The object stays while any of its item is left
+        itemToPickUp.instanceData.count -= player.PickUp(itemToPickUp);
+        if (itemToPickUp.instanceData.count > 0) {
+          return;
+        }
         Destroy(gameObject);
         NetworkServer.UnSpawn(gameObject);
     }

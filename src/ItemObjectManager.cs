@@ -64,7 +64,7 @@ public class ItemObjectManager : NetworkBehaviour
 
         //Spawn object on client
         NetworkServer.Spawn(obj, null);
-        io.item = item;
+        io.item = new Item(item);
 
 
         //Check if item belongs to inventory and remove it

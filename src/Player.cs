@@ -134,9 +134,9 @@ public class Player : NetworkBehaviour
 	{
 	}
 	
-	public void PickUp(Item item)
+	public int PickUp(Item item)
 	{
-		inventory.AddItem(item);
+		return inventory.AddItem(item);
 	}
 	
 	void HandleInputs()

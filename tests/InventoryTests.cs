@@ -155,6 +155,12 @@ public class InventoryTests
         c.Run("point itemobject", "click 0");
         Assert.Equal(2, inventory.GetItem(1).instanceData.count);
         Assert.Empty(ItemObjects());
+
+        while (inventory.AddItem(new Item(0, 5)) > 0) { }
+        CanPickUp full = Object.FindObjectsOfType<CanPickUp>().First();
+        full.OnLeftClick();
+        c.Run("wait 1");
+        Assert.True(full);
     }
 
     [Fact]
@@ -255,5 +261,10 @@ public class InventoryTests
         Assert.Equal(2, dropped.item.instanceData.count);
         Assert.False(inventory.HasItem(0));
         Assert.True(inventory.HasItem(1));
+
+        Do(c, Keys("`", 5));
+        dropped.OnLeftClick();
+        Assert.True(inventory.HasItem(0));
+        Assert.Equal(2, inventory.GetItem(2).instanceData.count);
     }
 }
