@@ -74,7 +74,7 @@ public class World : NetworkBehaviour {
             Debug.Log("Player is not synced!");
         }
         if (!isSynced) return;
-        // Generate chunks if player travels through worl
+        // Generate chunks if player travels through world
         
         if (game.player != null) {
             playerChunkCoord = GetChunkCoordFromVector3(game.player.transform.position);
@@ -95,9 +95,9 @@ public class World : NetworkBehaviour {
         if (!isSynced) return;
         ChunkCoord coord = GetChunkCoordFromVector3(game.player.transform.position);
         List<ChunkCoord> previouslyActiveChunks = new List<ChunkCoord>(activeChunks);
-        for (int xOffest = (coord.z - viewDistanceInChunks); xOffest <= (coord.z + viewDistanceInChunks); xOffest++) {
-            for (int zOffset = (coord.x - viewDistanceInChunks); zOffset <= (coord.x + viewDistanceInChunks); zOffset++) {
-                ChunkCoord thisChunkCoord = new ChunkCoord(zOffset, xOffest);
+        for (int zOffset = (coord.z - viewDistanceInChunks); zOffset <= (coord.z + viewDistanceInChunks); zOffset++) {
+            for (int xOffset = (coord.x - viewDistanceInChunks); xOffset <= (coord.x + viewDistanceInChunks); xOffset++) {
+                ChunkCoord thisChunkCoord = new ChunkCoord(xOffset, zOffset);
 
 
                 // Check if chunk has been generated
@@ -133,10 +133,10 @@ public class World : NetworkBehaviour {
     private void CreateFirstChunks() {
         Debug.Log("(World) Generating first chunks");
         CmdCreateNewChunk(new ChunkCoord(0, 0));
-        for (int xOffest = -viewDistanceInChunks; xOffest <= viewDistanceInChunks; xOffest++) {
-            for (int zOffset = -viewDistanceInChunks; zOffset <= viewDistanceInChunks; zOffset++) {
-                if (zOffset == 0 && xOffest == 0) continue;
-                ChunkCoord thisChunkCoord = new ChunkCoord(zOffset, xOffest);
+        for (int zOffset = -viewDistanceInChunks; zOffset <= viewDistanceInChunks; zOffset++) {
+            for (int xOffset = -viewDistanceInChunks; xOffset <= viewDistanceInChunks; xOffset++) {
+                if (xOffset == 0 && zOffset == 0) continue;
+                ChunkCoord thisChunkCoord = new ChunkCoord(xOffset, zOffset);
                 CmdCreateNewChunk(thisChunkCoord);
             }
         }
@@ -150,7 +150,7 @@ public class World : NetworkBehaviour {
         }
 
         Debug.Log("(World) Creating new chunk at: (" + coord.Key + ")");
-        GameObject chunkObject = Instantiate(chunkPrefab) as GameObject;
+        GameObject chunkObject = Instantiate(chunkPrefab);
         
         NetworkServer.Spawn(chunkObject);
 
@@ -209,7 +209,6 @@ public class World : NetworkBehaviour {
 
     // Functions for retrieving chunks
     public GameObject GetChunkFromCoord(Vector3 pos) {
-        string key = GetChunkCoordFromVector3(pos).Key;
         ChunkCoord coord = GetChunkCoordFromVector3(pos);
 
         if (chunks.ContainsKey(coord)) {
@@ -221,7 +220,6 @@ public class World : NetworkBehaviour {
     }
 
     public GameObject GetChunkFromCoord(ChunkCoord coord) {
-        string key = coord.Key;
         if (chunks.ContainsKey(coord)) {
             return chunks[coord];
         }
@@ -239,7 +237,6 @@ public class World : NetworkBehaviour {
         Debug.Log("(Server) Set default spawn point to: " + defaultSpawnPoint);
 
         if (game.player != null) {
-            Vector3 spawnPoint = defaultSpawnPoint;
             game.player.GetComponent<Player>().spawnPoint = defaultSpawnPoint;
         }
         
