@@ -75,15 +75,15 @@ public class ObjectPlacementManager : NetworkBehaviour
 	
 	void CreateGhost()
 	{
-		ghostObject = Instantiate(game.spawnablePrefabs[prefabKey]) as GameObject;
-		List<GameObject> objsToDestroyScripts = new List<GameObject>();
-		objsToDestroyScripts.Add(ghostObject);
+		ghostObject = Instantiate(game.spawnablePrefabs[prefabKey]);
+		List<GameObject> ghostParts = new List<GameObject>();
+		ghostParts.Add(ghostObject);
 		foreach(GameObject child in ghostObject.GetComponent<ChunkObject>().childObjects)
 		{
-			objsToDestroyScripts.Add(child);
+			ghostParts.Add(child);
 		}	
 		ghostObject.GetComponent<Interactable>().isLocal = true;
-		foreach(GameObject obj in objsToDestroyScripts)
+		foreach(GameObject obj in ghostParts)
 		{
 			Renderer rend = obj.GetComponent<Renderer>();
 			objectRenderers.Add(rend);
@@ -113,7 +113,7 @@ public class ObjectPlacementManager : NetworkBehaviour
 	[Command(ignoreAuthority=true)]
 	void CmdPlaceObject(string prefabKey, Vector3 position, Quaternion rotation, NetworkConnectionToClient sender = null)
 	{
-		Debug.Log($"PrefabIndex: {prefabKey} position: {position} rotation: {rotation}");
+		Debug.Log($"PrefabKey: {prefabKey} position: {position} rotation: {rotation}");
 		if(prefabKey == null || !game.spawnablePrefabs.ContainsKey(prefabKey))
 		{
 			Debug.LogError("Attempted to spawn object that doesn't exist in list of spawnables. Key: " + prefabKey);
@@ -141,7 +141,7 @@ public class ObjectPlacementManager : NetworkBehaviour
 		GameObject placedObject = Instantiate(game.spawnablePrefabs[prefabKey], position, rotation);
 		NetworkServer.Spawn(placedObject);
 		placedObject.name = game.spawnablePrefabs[prefabKey].name;
-		placedObject.GetComponent<ChunkObject>().RpcMoveToChunk(game.world.GetComponent<World>().GetChunkFromCoord(placedObject.transform.position));
+		placedObject.GetComponent<ChunkObject>().RpcMoveToChunk(game.world.GetChunkFromCoord(placedObject.transform.position));
 	}
 		
 	public void RotateGhost(float amount)
