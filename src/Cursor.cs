@@ -154,7 +154,7 @@ public class Cursor : MonoBehaviour
 
         Item itemToPickUp = inventorySlot.item;
 
-        int amount = (itemToPickUp.instanceData.count / 2) + (itemToPickUp.instanceData.count % 2); //Split the divided amounts in half if even and first iber get addditional one
+        int amount = (itemToPickUp.instanceData.count / 2) + (itemToPickUp.instanceData.count % 2); //Half, rounded up, so an odd stack gives the cursor the extra one
 
         PickupItem(inventorySlot.item, amount);
 
@@ -195,7 +195,7 @@ public class Cursor : MonoBehaviour
             return;
         }
 
-        var previousSlotIndex = itemToPickup.slot;
+        var previousSlot = itemToPickup.slot;
         container.AddItemAtIndex(itemToPickup, 0, amount, true);
 
         if (!IsHoldingItem())
@@ -207,17 +207,17 @@ public class Cursor : MonoBehaviour
 
 
 
-        itemToPickup = previousSlotIndex.GetItem();
+        itemToPickup = previousSlot.GetItem();
         placeholder = itemToPickup;
         if (itemToPickup.IsNull())
         {
-            Debug.Log("(Cursor) Creating placeholder at slot: " + previousSlotIndex.index + " - " + previousSlotIndex.parentObject.name);
+            Debug.Log("(Cursor) Creating placeholder at slot: " + previousSlot.index + " - " + previousSlot.parentObject.name);
             placeholder = GetItem();
             placeholder.instanceData.placeholder = true;
-            placeholder.slot = previousSlotIndex;
+            placeholder.slot = previousSlot;
 
         }
-        previousSlotIndex.GetInventory().UpdateInventoryUI();
+        previousSlot.GetInventory().UpdateInventoryUI();
 
 
         UpdateUI();
@@ -381,9 +381,9 @@ public class Cursor : MonoBehaviour
 
     public void RemovePlaceholder()
     {
-        var slot = placeholder.GetInventory();
+        var inventory = placeholder.GetInventory();
         placeholder = new Item();
-        slot.UpdateInventoryUI();
+        inventory.UpdateInventoryUI();
     }
 
 

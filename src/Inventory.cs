@@ -14,7 +14,7 @@ public class Inventory : NetworkBehaviour {
 	[SyncVar]
 	public GameObject owner;
 	[SyncVar]
-	public bool syncInventory = true; // Defines wheter or not this should be synced on the network. Currently only reflects on the players inventory
+	public bool syncInventory = true; // Defines whether or not this should be synced on the network. Currently only reflects on the players inventory
 
 	public ContainerUI containerUI;
 
@@ -242,7 +242,7 @@ public class Inventory : NetworkBehaviour {
 		}
 
 		count = count == -1 || count > itemToAdd.instanceData.count ? itemToAdd.instanceData.count : count;
-		Debug.Log("(Cursor) Adding " + count + " items");
+		Debug.Log("(Inventory) Adding " + count + " items");
 
 		int amountToRemainOnCursor = 0;
 		Item currentSlotItem = inventory[index];
@@ -259,7 +259,7 @@ public class Inventory : NetworkBehaviour {
 			currentSlotItem.slot = originalSlotItem.slot;
 			amountToRemainOnCursor = count;
 			count = 0;
-			Debug.Log("(Cursor) New count: " + itemToAdd.instanceData.count);
+			Debug.Log("(Inventory) New count: " + itemToAdd.instanceData.count);
 		// Stack the item if we can, and if we can't, we'll keep some left over
 		} else if (currentSlotItem.CanStack(itemToAdd)) {
 			currentSlotItem.instanceData.count += count;
@@ -284,17 +284,17 @@ public class Inventory : NetworkBehaviour {
 
 		Debug.Log("(Inventory) Adding item to index: " + index + " (" + title + ")");
 
-		// If we have a reference to a slot, alert the origin (for example under einventottu cases or anywhere an item is picked up)
+		// If we have a reference to a slot, alert the origin (for example an item held by the cursor, or anywhere an item is picked up)
 		if (itemToAdd.HasSlot()) {
-			Inventory systemInventory = itemToAdd.GetInventory();
-			systemInventory.inventory[itemToAdd.slot.index] = itemToAdd;
-			systemInventory.UpdateInventoryUI();
+			Inventory originInventory = itemToAdd.GetInventory();
+			originInventory.inventory[itemToAdd.slot.index] = itemToAdd;
+			originInventory.UpdateInventoryUI();
 			if (!itemToAdd.Equals(originalHeldItem)) {
 				Debug.Log("(Inventory) Removing item from index: " + itemToAdd.slot.index + " (" + itemToAdd.GetInventory().title + ")");
 				if (itemToAdd.IsNull()) {
-					systemInventory.SyncInventoryTransaction("REMOVE", itemToAdd.slot.index, originalHeldItem, itemToAdd);
+					originInventory.SyncInventoryTransaction("REMOVE", itemToAdd.slot.index, originalHeldItem, itemToAdd);
 				} else {
-					systemInventory.SyncInventoryTransaction("SET", itemToAdd.slot.index, originalHeldItem, itemToAdd);
+					originInventory.SyncInventoryTransaction("SET", itemToAdd.slot.index, originalHeldItem, itemToAdd);
 				}
 			}
 		}
