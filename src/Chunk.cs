@@ -130,10 +130,10 @@ public class Chunk : NetworkBehaviour
 
         // Texel centres span snowResolution/(snowResolution+1) of the texture, e.g. 64/65 for a
         // resolution of 64; dividing by chunkHeight maps vertex-unit UVs onto that span.
-        float uvScale = ((float)WorldData.snowResolution / (float)(WorldData.snowResolution + 1)) / WorldData.chunkHeight;
+        float uvScale = ((float)WorldData.snowResolution / (WorldData.snowResolution + 1)) / WorldData.chunkHeight;
         // Half a texel, e.g. 1/130 for 65 texels, so UV 0 lands on the first texel centre rather
         // than its edge.
-        float uvOffset = 1f / (2f * (float)(WorldData.snowResolution + 1));
+        float uvOffset = 1f / (2f * (WorldData.snowResolution + 1));
         meshRenderer.material.mainTextureScale = new Vector2(uvScale, uvScale);
         meshRenderer.material.mainTextureOffset = new Vector2(uvOffset, uvOffset);
     }
@@ -246,20 +246,17 @@ public class Chunk : NetworkBehaviour
     /// </summary>
     private void CreateMeshData()
     {
-        int vertex = 0;
         for (int z = 0; z <= WorldData.chunkWidth; z++)
         {
             for (int x = 0; x <= WorldData.chunkWidth; x++)
             {
                 float vertexHeight = WorldGeneration.GenerateHeight(new Vector3(x, 0, z) + position);
                 vertices.Add(new Vector3(x, vertexHeight, z));
-                ++vertex;
             }
         }
 
         //First position of vertex (we iterate along rows afterwards)
         int tri = 0;
-        int uv = 0;
         for (int y = 0; y < WorldData.chunkWidth; ++y)
         {
             for (int x = 0; x < WorldData.chunkWidth; ++x)
@@ -273,7 +270,6 @@ public class Chunk : NetworkBehaviour
                 triangles.Add(tri + WorldData.chunkWidth + 1);
                 triangles.Add(tri + WorldData.chunkWidth + 2);
                 ++tri;
-                uv += 6;
             }
             // Skips the last vertex of each row, since a row of chunkWidth cells has chunkWidth+1
             // vertices.
