@@ -110,31 +110,31 @@ public static class WorldGeneration {
         float value = (Mathf.PerlinNoise((pos.x + offset.offsetX) * rules.scale, (pos.z + offset.offsetZ) * rules.scale) + Mathf.PerlinNoise((pos.x + offset.offsetX + 1024) * (rules.scale + 0.05f), (pos.z + offset.offsetZ + 2048) * (rules.scale + 0.05f))) / 2;
         
         // Fractional part of the scaled noise value
-        float @decimal = (float) (value * 10000000d - (int) (value * 10000000d));
-        if (value > rules.threshold && @decimal > 1f - rules.density) {
+        float fraction = (float) (value * 10000000d - (int) (value * 10000000d));
+        if (value > rules.threshold && fraction > 1f - rules.density) {
             // Set RNG to a result that will always be the same for every object under these rules
             Random.InitState((int)(value * 10000000f));
 
             // Random object position
             float randX = Random.Range(0, 100) / 100f;
-            float randY = Random.Range(0, 100) / 100f;
+            float randZ = Random.Range(0, 100) / 100f;
             float height = pos.y;
             
             // Float is always the same, because everything uses rng set with int
-            float angle = Random.Range(0, 360) * 1f;
+            float angle = Random.Range(0, 360);
             int index = (int) (Random.Range(0, 1000) / (1000f / prefabs.prefabs.Length));
             
             var hitInfo = new RaycastHit();
             
-            Ray ray = new Ray(new Vector3(pos.x + randX, pos.y + 1f, pos.z + randY), Vector3.down);
+            Ray ray = new Ray(new Vector3(pos.x + randX, pos.y + 1f, pos.z + randZ), Vector3.down);
             if (collider.Raycast(ray, out hitInfo, 8f)) {
                 height = hitInfo.point.y;
             }
             else {
-                Debug.Log("Hit point failed: " + (pos.x + randX) + " " + pos.y + " " + (pos.z + randY));
+                Debug.Log("Hit point failed: " + (pos.x + randX) + " " + pos.y + " " + (pos.z + randZ));
             }
             
-            Vector3 spawnPos = new Vector3(pos.x + randX, height - 0.025f, pos.z + randY);
+            Vector3 spawnPos = new Vector3(pos.x + randX, height - 0.025f, pos.z + randZ);
             Vector3 rotation = new Vector3(0f, angle, 0f);
 
             if (!rules.ignoreSpawnRelations) {
@@ -142,7 +142,7 @@ public static class WorldGeneration {
                     bool foundMatch = false;
                     foreach (GameObject nearbyObject in nearbyObjects) {
                         float dist = GetDistanceBetweenPositions(spawnPos, nearbyObject.transform.position);
-                        // Interate through every valid prefab and object and see if there's a match
+                        // Iterate through every valid prefab and object and see if there's a match
                         if (relation.prefabType == nearbyObject.GetComponent<ChunkObject>().objectType) {
                             if ((relation.minDistance == -1 || dist >= relation.minDistance)) {
                                 if ((relation.maxDistance == -1 || dist <= relation.maxDistance)) {
