@@ -119,7 +119,7 @@ public class HotbarUI : ContainerUI
             (this.currentSlot <= 0) ?
             this.player.hotbarSize-1 : this.currentSlot - 1;
 
-        Debug.Log("(Hotbar) Set next current hotbar slot to: " + this.currentSlot);
+        Debug.Log("(Hotbar) Set previous current hotbar slot to: " + this.currentSlot);
 
         this.UpdateUI();
     }

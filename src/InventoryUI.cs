@@ -15,10 +15,10 @@ public class InventoryUI : ContainerUI
 
     void Awake()
     {
-        Vector2 cellSize = new Vector2(spacingX, spacingY);
+        Vector2 spacing = new Vector2(spacingX, spacingY);
 
-        Debug.Log("(InventoryUI) Grid spacing: " + cellSize);
-        grid.spacing = cellSize;
+        Debug.Log("(InventoryUI) Grid spacing: " + spacing);
+        grid.spacing = spacing;
     }
 
     private void Start()

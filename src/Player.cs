@@ -394,8 +394,8 @@ public class Player : NetworkBehaviour
 		totalWarmth = totalWarmth < TemperatureController.minTemp ? TemperatureController.minTemp : totalWarmth;
 		totalWarmth = totalWarmth > TemperatureController.maxTemp ? TemperatureController.maxTemp : totalWarmth;
 
-		float DeltaTemp = TemperatureController.CalculateDeltaTemp(totalWarmth);
-		temperature += DeltaTemp;
+		float deltaTemp = TemperatureController.CalculateDeltaTemp(totalWarmth);
+		temperature += deltaTemp;
 		temperature = temperature < TemperatureController.minTemp ? TemperatureController.minTemp : temperature;
 		temperature = temperature > TemperatureController.maxTemp ? TemperatureController.maxTemp : temperature;
 	}

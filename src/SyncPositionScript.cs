@@ -7,7 +7,7 @@ public class SyncPositionScript : NetworkBehaviour
     Game game;
     public ChunkCoord coord; //The chunk coordinates that this component currently lives under.
     Transform myTransform;
-    NetworkIdentity netId;
+    NetworkIdentity networkIdentity;
 
     Rigidbody rigidBody;
 
@@ -37,7 +37,7 @@ public class SyncPositionScript : NetworkBehaviour
 
     void Awake()
     {
-        netId = GetComponent<NetworkIdentity>();
+        networkIdentity = GetComponent<NetworkIdentity>();
         rigidBody = GetComponent<Rigidbody>();
         myTransform = transform;
         syncPos = myTransform.position;
@@ -152,7 +152,7 @@ public class SyncPositionScript : NetworkBehaviour
         //Only assign authority if we are sure this connection is valid.
         //Currently only the collector cart has a valid connection due to having one player ever connected.
         if ((connection == NetworkServer.connections[0] && isActiveAndEnabled) ||
-            (!isActiveAndEnabled && netId.connectionToClient == null)) //Or if we are inactive, and have no authority yet.
+            (!isActiveAndEnabled && networkIdentity.connectionToClient == null)) //Or if we are inactive, and have no authority yet.
         {
             Debug.Log("(SyncPositionScript) Pre-setting auth to: " + connection);
             SetAuth(connection);
@@ -173,8 +173,8 @@ public class SyncPositionScript : NetworkBehaviour
     void SetAuth(NetworkConnectionToClient connection)
     {
         Debug.Log("(SyncPositionScript) Setting auth to: " + connection);
-        netId.RemoveClientAuthority();
-        netId.AssignClientAuthority(connection);
+        networkIdentity.RemoveClientAuthority();
+        networkIdentity.AssignClientAuthority(connection);
         TargetNotifyHasAuth(connection);
     }
 
@@ -188,7 +188,7 @@ public class SyncPositionScript : NetworkBehaviour
     void CmdAssignNewAuthority()
     {
         Debug.Log("(SyncPositionScript) Assigning new auth.");
-        netId.RemoveClientAuthority();
+        networkIdentity.RemoveClientAuthority();
         RpcForceRequestAuth();
     }
 
