@@ -77,7 +77,7 @@ public class ChunkObject : NetworkBehaviour
         }
         else
         {
-            if (objName != null && position != null && rotation != null)
+            if (objName != null)
             {
                 if (parentChunk != null)
                 {

@@ -22,12 +22,6 @@ public struct InventoryStruct
         this.name = name;
         this.owner = owner;
         containerUI = null;
-
-
-        for (int i = 0; i < this.size; i++)
-        {
-        }
-
     }
 
     public bool IsNull()

@@ -46,7 +46,6 @@ public class MyNetworkManager : NetworkManager
 
         Debug.Log("(NetworkManager) Creating player");
         GameObject playerObject = Instantiate(playerPrefab);
-        Player player = playerObject.GetComponent<Player>();
 
         NetworkServer.AddPlayerForConnection(conn, playerObject);
     }

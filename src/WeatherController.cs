@@ -71,7 +71,7 @@ public class WeatherController : NetworkBehaviour {
         float windZ = GetWindSpeedZ();
 
         // Set snow velocity
-        ParticleSystem.VelocityOverLifetimeModule velocity = snowFX.GetComponent<ParticleSystem>().velocityOverLifetime;
+        ParticleSystem.VelocityOverLifetimeModule velocity = snowFX.velocityOverLifetime;
         // MinMaxCurve is a struct, so the edited copies must be assigned back below for the change
         // to take effect.
         ParticleSystem.MinMaxCurve curveX = velocity.x;
@@ -85,8 +85,7 @@ public class WeatherController : NetworkBehaviour {
         velocity.z = curveZ;
 
         // Set wind velocity
-        ParticleSystem[] windFXArray = windFXList;
-        foreach (var windFX in windFXArray)
+        foreach (var windFX in windFXList)
         {
             // Set wind direction
             windFX.transform.rotation = Quaternion.Euler(
@@ -97,17 +96,17 @@ public class WeatherController : NetworkBehaviour {
             // straight through to it.
             ParticleSystem.EmissionModule emission = windFX.emission;
 
-            ParticleSystem.MinMaxCurve _particleCurve = emission.rateOverTime;
+            ParticleSystem.MinMaxCurve particleCurve = emission.rateOverTime;
             // With the defaults this gives 2·1 ± 0.5, a rate of 1.5 to 2.5 particles per second.
-            _particleCurve.constantMin = (defaultWindEmission * windSpeed) - windVariation;
-            _particleCurve.constantMax = (defaultWindEmission * windSpeed) + windVariation;
+            particleCurve.constantMin = (defaultWindEmission * windSpeed) - windVariation;
+            particleCurve.constantMax = (defaultWindEmission * windSpeed) + windVariation;
 
-            emission.rateOverTime = _particleCurve;
+            emission.rateOverTime = particleCurve;
         }
     }
 
     public void SetSnowParticleMultiplier() {
-        ParticleSystem.EmissionModule emission = snowFX.GetComponent<ParticleSystem>().emission;
+        ParticleSystem.EmissionModule emission = snowFX.emission;
         // With the defaults this is 200·1 = 200 particles per second.
         emission.rateOverTime = defaultSnowEmission * snowEmissionRate;
     }
