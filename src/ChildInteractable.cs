@@ -16,7 +16,7 @@ public class ChildInteractable : Interactable
             return;
         }
 
-        Debug.Log("AAA: Hovering child");
+        Debug.Log("(ChildInteractable) Hovering child");
         parent.OnMouseHover();
     }
 
@@ -28,7 +28,7 @@ public class ChildInteractable : Interactable
             return;
         }
 
-        Debug.Log("AAA: Unhovering child");
+        Debug.Log("(ChildInteractable) Unhovering child");
         parent.OnMouseUnHover();
     }
 

@@ -104,7 +104,7 @@ public class ItemObject : Interactable
 
         item.instanceData.count -= numPickedUp;
 
-        Debug.Log("AAA Picked up " + numPickedUp + " items. New count: " + item.instanceData.count);
+        Debug.Log("(ItemObject) Picked up " + numPickedUp + " items. New count: " + item.instanceData.count);
 
         if (item.instanceData.count == 0)
         {
