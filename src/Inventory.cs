@@ -46,7 +46,7 @@ public class Inventory : NetworkBehaviour {
 
 		Debug.Log("(Inventory) Initializing inventory for: " + name);
 
-		this.size = size == -1 || size > 100 ? 100 : size;
+		this.size = size == -1 || size > InventoryStruct.maxInventorySize ? InventoryStruct.maxInventorySize : size;
 		this.size = this.size < 1 ? 1 : this.size;
 		this.title = title;
 		this.owner = owner;

@@ -76,6 +76,6 @@ public class TemperatureController : NetworkBehaviour {
     public static float CalculateDeltaTemp(float counterTemp) {
         // At exactly 50 the epsilon makes Floor return 1. That gives (0 + 0.6 - 0.1)·0.1 = 0.05.
         // At 49 the result is about -0.01, and at 100 it is about (0.893 + 1.2 - 0.1)·0.1 ≈ 0.199.
-        return (Mathf.Pow(counterTemp - 50, 5) / 350000000f + ((warmTempOffset - coldTempOffset) * Mathf.Floor((counterTemp + 0.00001f) / 50)) + coldTempOffset) * deltaTempRate;
+        return (Mathf.Pow(counterTemp - freezingTemp, 5) / 350000000f + ((warmTempOffset - coldTempOffset) * Mathf.Floor((counterTemp + 0.00001f) / freezingTemp)) + coldTempOffset) * deltaTempRate;
     }
 }
