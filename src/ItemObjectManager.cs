@@ -4,7 +4,7 @@ using Mirror;
 
 public class ItemObjectManager : NetworkBehaviour
 {
-    private List<ItemObject> itemObject = new List<ItemObject>();
+    private List<ItemObject> itemObjects = new List<ItemObject>();
 
     // Start is called before the first frame update
     void Start()

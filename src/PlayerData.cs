@@ -20,7 +20,7 @@ public static class PlayerData
 	public static float startingFood = 100;
 	public static float startingWater = 100;
 		
-	public static float respawnHelath = 80;
+	public static float respawnHealth = 80;
 	public static float respawnTemperature = 80;
 	public static float respawnFood = 60;
 	public static float respawnWater = 60;
